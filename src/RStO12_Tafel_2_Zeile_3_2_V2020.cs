@@ -75,8 +75,8 @@ namespace Subassembly
 
 		private static void InitializeMethods(String dllFile)
 		{
-			// Every load or lookup failure is swallowed, leaving the method fields null; the
-			// forwarding methods below then throw when invoked.
+			// A load or lookup failure is raised with its cause, so the type initializer fails and
+			// the class cannot be used.
 			try
 			{
 				// Create proxy subassembly
@@ -84,15 +84,16 @@ namespace Subassembly
 				// The type name must match the namespace and class that the template produces
 				// after the placeholder substitution above.
 				Type uiType = loadedAssembly.GetType ("Autodesk.SubassemblyComposer.CivilRuntime.RStO12_Tafel_2_Zeile_3_2_V2020", true);
-				_DrawMethod = uiType.GetMethod ("Draw");
-				_GetLogicalNamesMethod = uiType.GetMethod ("GetLogicalNames");
-				_GetInputParametersMethod = uiType.GetMethod ("GetInputParameters");
-				_GetOutputParametersMethod = uiType.GetMethod ("GetOutputParameters");
+				_DrawMethod = uiType.GetMethod ("Draw") ?? throw new MissingMethodException(uiType.FullName, "Draw");
+				_GetLogicalNamesMethod = uiType.GetMethod ("GetLogicalNames") ?? throw new MissingMethodException(uiType.FullName, "GetLogicalNames");
+				_GetInputParametersMethod = uiType.GetMethod ("GetInputParameters") ?? throw new MissingMethodException(uiType.FullName, "GetInputParameters");
+				_GetOutputParametersMethod = uiType.GetMethod ("GetOutputParameters") ?? throw new MissingMethodException(uiType.FullName, "GetOutputParameters");
 				
 				_subassemblyProxy = Activator.CreateInstance(uiType);
 			}
-			catch(Exception )
+			catch(Exception e)
 			{
+				throw new ApplicationException("Failed to load proxy assembly " + dllFile, e);
 			}
 		}
 		
