@@ -83,13 +83,13 @@ namespace Subassembly
 				Assembly loadedAssembly = Assembly.LoadFrom (dllFile);
 				// The type name must match the namespace and class that the template produces
 				// after the placeholder substitution above.
-				Type uiType = loadedAssembly.GetType ("Autodesk.SubassemblyComposer.CivilRuntime.RStO12_Tafel_2_Zeile_3_2_V2020", true);
-				_DrawMethod = uiType.GetMethod ("Draw") ?? throw new MissingMethodException(uiType.FullName, "Draw");
-				_GetLogicalNamesMethod = uiType.GetMethod ("GetLogicalNames") ?? throw new MissingMethodException(uiType.FullName, "GetLogicalNames");
-				_GetInputParametersMethod = uiType.GetMethod ("GetInputParameters") ?? throw new MissingMethodException(uiType.FullName, "GetInputParameters");
-				_GetOutputParametersMethod = uiType.GetMethod ("GetOutputParameters") ?? throw new MissingMethodException(uiType.FullName, "GetOutputParameters");
+				Type proxyType = loadedAssembly.GetType ("Autodesk.SubassemblyComposer.CivilRuntime.RStO12_Tafel_2_Zeile_3_2_V2020", true);
+				_DrawMethod = proxyType.GetMethod ("Draw") ?? throw new MissingMethodException(proxyType.FullName, "Draw");
+				_GetLogicalNamesMethod = proxyType.GetMethod ("GetLogicalNames") ?? throw new MissingMethodException(proxyType.FullName, "GetLogicalNames");
+				_GetInputParametersMethod = proxyType.GetMethod ("GetInputParameters") ?? throw new MissingMethodException(proxyType.FullName, "GetInputParameters");
+				_GetOutputParametersMethod = proxyType.GetMethod ("GetOutputParameters") ?? throw new MissingMethodException(proxyType.FullName, "GetOutputParameters");
 				
-				_subassemblyProxy = Activator.CreateInstance(uiType);
+				_subassemblyProxy = Activator.CreateInstance(proxyType);
 			}
 			catch(Exception e)
 			{
